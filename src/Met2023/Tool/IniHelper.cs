@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace Met2023.Tool
+{
+    /// <summary>
+    /// 创建INI文件类。
+    /// </summary>
+    public class IniHelper
+    {
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileSection(  //读取Ini的某个区段的所有数据(Key=Value)，返回实际长度  
+            string section,
+            byte[] retVal,
+            int size,
+            string filePath);
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileSectionNames(  //读取区段名，返回实际长度  
+            byte[] retVal,
+            int size,
+            string filePath);
+        //读INI文件
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+        //读INI文件
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileInt(  //读取Ini文件的某个整型值，返回值是一个整型值  
+            string section,
+            string key,
+            int def,
+            string filePath);
+        //写INI文件
+        [DllImport("kernel32")]
+        private static extern long WritePrivateProfileString(string section, string key, string retVal, string filePath);
+
+        /// <summary>
+        /// Replaced in every constructor path; this value is never used.
+        /// </summary>
+        private string? iniFilePath = AppDomain.CurrentDomain.BaseDirectory + "DriverTest.ini";
+			                
+        public IniHelper(string fileName, string UrlPath = "")
+        {
+            // An empty UrlPath means Config\<name>.ini; anything else means <name>.inf in the base
+            // directory, and the UrlPath text is not used.
+            if (UrlPath == "")
+            {
+                string configDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");
+                if (!Directory.Exists(configDirectory))
+                {
+#pragma warning disable CA1416 // 验证平台兼容性
+                    Directory.CreateDirectory(configDirectory);
+#pragma warning restore CA1416 // 验证平台兼容性
+                }
+                iniFilePath = Path.Combine(configDirectory, fileName + ".ini");
+
+            }
+            else
+            {
+                iniFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName + ".inf");
+            }
+           
+        }
+
+        /// <summary>
+        /// 读取INI的某个区段的所有数据(Key=Value)，返回键-值对。
+        /// </summary>
+        /// <param name="section"></param>
+        /// <returns></returns>
+        public Dictionary<string, string> ReadSection(string section)
+        {
+            Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
+            try
+            {
+                Byte[] buf = new Byte[0x8000];
+                // Returns entries separated by NUL characters; data beyond the 32 KB buffer is cut
+                // off.
+                int sectionLen = GetPrivateProfileSection(section, buf, buf.GetUpperBound(0), iniFilePath!);
+                // Text is decoded as UTF-8, while the ANSI API writes the system code page, so
+                // characters outside ASCII may read back differently.
+                string[] tmp = Encoding.GetEncoding("utf-8").GetString(buf, 0, sectionLen).Trim('\0').Split('\0');
+                foreach (string kvp in tmp)
+                {
+                    // A line without '=' raises an exception in k[1]; the empty catch then returns
+                    // only the pairs read so far.
+                    string[]? k = kvp.Split('=');
+                    keyValuePairs[k[0]] = k[1];
+
+                }
+            }
+            catch
+            { }
+            return keyValuePairs;
+        }
+
+        /// <summary>
+        /// 读取INI区段名，返回区段名数组。
+        /// </summary>
+        /// <returns></returns>
+        public string[] ReadSectionNames()
+        {
+            byte[] buf = new byte[1024];
+            // Section names beyond 1024 bytes are lost. A missing file gives a single empty string
+            // in the array.
+            int maxSize = GetPrivateProfileSectionNames(buf, buf.Length, iniFilePath!);
+            return Encoding.GetEncoding("utf-8").GetString(buf, 0, maxSize).Trim('\0').Split('\0');
+        }
+
+        public int ReadValue(string section, string key, int defaultValue)
+        {
+            StringBuilder strBuilder = new StringBuilder(255);
+            // A value that is not a number still reads without error; the API returns its own
+            // result and the try block never catches anything.
+            int nreturn = GetPrivateProfileInt(section, key, defaultValue, iniFilePath!);
+            try
+            {
+                return nreturn;
+            }
+            catch
+            {
+                return defaultValue;
+            }
+        }
+
+        public string ReadValue(string section, string key, string defaultValue)
+        {
+            StringBuilder strBuilder = new StringBuilder(65535);
+            int nreturn = GetPrivateProfileString(section, key, defaultValue, strBuilder, 65535, iniFilePath!);
+            return strBuilder.ToString();
+        }
+
+        public bool ReadValue(string section, string key, bool dValue)
+        {
+            StringBuilder strBuilder = new StringBuilder(255);
+            string defaultValue = "0";
+            if (dValue)
+            {
+                defaultValue = "1";
+            }
+            int nreturn = GetPrivateProfileString(section, key, defaultValue, strBuilder, 255, iniFilePath!);
+            try
+            {
+                // Only the text "1" counts as true. Any other value, including "0", returns the
+                // caller's default.
+                if (strBuilder.ToString() == "1")
+                {
+                    return true;
+                }
+                else
+                {
+                    return dValue;
+                }
+            }
+            catch
+            {
+                return dValue;
+            }
+        }
+
+        public void WriteValue(string section, string key, string value)
+        {
+            WritePrivateProfileString(section, key, value, iniFilePath!);
+        }
+
+        public void WriteValue(string section, string key, int value)
+        {
+            WritePrivateProfileString(section, key, value.ToString(), iniFilePath!);
+        }
+    }
+}
