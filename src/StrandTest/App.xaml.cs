@@ -1,7 +1,4 @@
-using Eldedex.Met;
 using Eldedex.SerialCommon;
-using Met2023.Serial;
-using Met2023.SerialCommon;
 using Met2023.Tool;
 using MetV6.Tool;
 using NLog;
@@ -20,7 +17,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Forms;
 using Application = System.Windows.Application;
-using String = Mafe.Localization.String;
 
 namespace StrandTest
 {
@@ -44,11 +40,11 @@ namespace StrandTest
                 await Task.Delay(5000);
                 checkProcess();
             });
-            Mafe.Localization.LocalizationManager.Init(new LangServiceProvider());
+            Localization.LocalizationManager.Init(new LangServiceProvider());
             // Falls back to zh-CN when the settings hold no CurrentLanguage. A stored value that
             // is not a known culture name makes GetCultureInfo throw and stops startup.
             currLan = iniHelper.ReadValue(generalSec, "CurrentLanguage", "zh-CN");
-            Mafe.Localization.LocalizationManager.Instance.SetCulture(System.Globalization.CultureInfo.GetCultureInfo(currLan));
+            Localization.LocalizationManager.Instance.SetCulture(System.Globalization.CultureInfo.GetCultureInfo(currLan));
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.High;
             var config = new LoggingConfiguration();
             // Each run gets new files named by start time as yyMMdd_HHmmss. Two starts within the
