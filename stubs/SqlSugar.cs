@@ -57,8 +57,10 @@ namespace SqlSugar
         public int ExecuteCommand()
         {
             var columns = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanRead && p.CanWrite && p.GetCustomAttribute<SugarColumn>()?.IsIgnore != true)
-                .Select(p => (Property: p, Name: p.GetCustomAttribute<SugarColumn>()?.ColumnName ?? p.Name, Key: p.GetCustomAttribute<SugarColumn>()?.IsPrimaryKey == true))
+                .Where(p => p.CanRead && p.CanWrite)
+                .Select(p => (Property: p, Column: p.GetCustomAttribute<SugarColumn>()))
+                .Where(c => c.Column?.IsIgnore != true)
+                .Select(c => (c.Property, Name: c.Column?.ColumnName ?? c.Property.Name, Key: c.Column?.IsPrimaryKey == true))
                 .ToList();
             var key = columns.Single(c => c.Key);
             using var connection = new SqliteConnection(config.ConnectionString);

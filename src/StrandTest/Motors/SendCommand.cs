@@ -49,12 +49,7 @@ namespace StrandTest.Motors
         /// </summary>
         public static byte[] WriteRegisterFrame(byte address, Register register, byte[] values, int count)
         {
-            byte[] frame = new byte[] { address, 0x10 }
-                .AddBytes(BitConverter.GetBytes((ushort)register).HighEndian())
-                .AddBytes(BitConverter.GetBytes((ushort)count).HighEndian())
-                .AddBytes(new byte[] { (byte)values.Length })
-                .AddBytes(values);
-            return frame.AddBytes(CRC16.ToModbus(frame));
+            return Frame(address, 0x10, register, count, new byte[] { (byte)values.Length }.AddBytes(values));
         }
 
         /// <summary>
@@ -64,9 +59,18 @@ namespace StrandTest.Motors
         {
             WaitAnswer.Name = register.ToString();
             received = new byte[] { };
-            byte[] frame = new byte[] { address, 0x03 }
+            return Frame(address, 0x03, register, count, new byte[] { });
+        }
+
+        /// <summary>
+        /// 地址、功能码、寄存器、个数(高位在前)、其后的数据、CRC
+        /// </summary>
+        static byte[] Frame(byte address, byte function, Register register, int count, byte[] data)
+        {
+            byte[] frame = new byte[] { address, function }
                 .AddBytes(BitConverter.GetBytes((ushort)register).HighEndian())
-                .AddBytes(BitConverter.GetBytes((ushort)count).HighEndian());
+                .AddBytes(BitConverter.GetBytes((ushort)count).HighEndian())
+                .AddBytes(data);
             return frame.AddBytes(CRC16.ToModbus(frame));
         }
 
