@@ -56,33 +56,43 @@ namespace StrandTest
 
 
                 btnWrite.IsEnabled = false;
-                // Frame layout built below, 12 bytes in all: index 1 byte, barcode 4, date 4,
+                // Frame layout built below, 13 bytes in all: index 1 byte, barcode 4, date 4,
                 // angle 1, encoder steps 1, pulses 2.
                 byte[] values = new byte[] { };
-                // Convert.ToByte throws on values above 255 or non-numeric text, and the button
-                // then stays disabled.
-                byte[] value1 = new byte[] { Convert.ToByte(tb1.Text) };//序号
-                values = Tools.AddBytes(values, value1);
-                byte[] value2 = BitConverter.GetBytes(Convert.ToUInt32(tb2.Text));//条码号
-                // The device expects big-endian, so the little-endian host bytes are reversed;
-                // 20240705 goes out as 01 34 D6 E1.
-                if(BitConverter.IsLittleEndian) Array.Reverse(value2);
-                values = Tools.AddBytes(values, value2);
-                byte[] value3 = BitConverter.GetBytes(Convert.ToUInt32(tb3.Text));//年月日   
-                if (BitConverter.IsLittleEndian) Array.Reverse(value3);
-                values = Tools.AddBytes(values, value3);
-                // Must fit one byte (0..255).
-                byte[] value4 = new byte[] { Convert.ToByte(tb4.Text) };//Chn0_3ElectricalAngle电角度数 20-30
-                values = Tools.AddBytes(values, value4);
-                byte[] value5 = new byte[] { Convert.ToByte(tb5.Text) };//绝对值码盘步数 30 
-                values = Tools.AddBytes(values, value5);
-                // Signed 16-bit, so the pulse count must lie between -32768 and 32767;
-                // 45*2*10/0.125 gives 7200.
-                byte[] value6 = BitConverter.GetBytes(Convert.ToInt16(tb6.Text));//收绕1圈需要5V脉冲个数 45*2*10/0.125
-                if(BitConverter.IsLittleEndian) Array.Reverse(value6);
-                values = Tools.AddBytes(values, value6);
+                try
+                {
+                    // Convert.ToByte throws on values above 255 or non-numeric text; the write
+                    // is then refused with a message and the button enabled again.
+                    byte[] value1 = new byte[] { Convert.ToByte(tb1.Text) };//序号
+                    values = Tools.AddBytes(values, value1);
+                    byte[] value2 = BitConverter.GetBytes(Convert.ToUInt32(tb2.Text));//条码号
+                    // The device expects big-endian, so the little-endian host bytes are reversed;
+                    // 20240705 goes out as 01 34 D9 41.
+                    if(BitConverter.IsLittleEndian) Array.Reverse(value2);
+                    values = Tools.AddBytes(values, value2);
+                    byte[] value3 = BitConverter.GetBytes(Convert.ToUInt32(tb3.Text));//年月日   
+                    if (BitConverter.IsLittleEndian) Array.Reverse(value3);
+                    values = Tools.AddBytes(values, value3);
+                    // Must fit one byte (0..255).
+                    byte[] value4 = new byte[] { Convert.ToByte(tb4.Text) };//Chn0_3ElectricalAngle电角度数 20-30
+                    values = Tools.AddBytes(values, value4);
+                    byte[] value5 = new byte[] { Convert.ToByte(tb5.Text) };//绝对值码盘步数 30 
+                    values = Tools.AddBytes(values, value5);
+                    // Signed 16-bit, so the pulse count must lie between -32768 and 32767;
+                    // 45*2*10/0.125 gives 7200.
+                    byte[] value6 = BitConverter.GetBytes(Convert.ToInt16(tb6.Text));//收绕1圈需要5V脉冲个数 45*2*10/0.125
+                    if(BitConverter.IsLittleEndian) Array.Reverse(value6);
+                    values = Tools.AddBytes(values, value6);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("输入值无效：" + ex.Message);
+                    btnWrite.IsEnabled = true;
+                    return;
+                }
 
-                // The 6 here is the register count that the 12-byte frame fills.
+                // The 6 here is the register count: the device keeps each of the six values in
+                // one register, 40001..40006.
                 StrandTest.Motors.SendCommand.SendWriteRegister(MainWindow.serial, 1, Register.地址位, values, 6);
 
                 btnWrite.IsEnabled = true;
@@ -177,7 +187,7 @@ namespace StrandTest
             TextBox text = sender as TextBox;
             // Accepts digits with an optional fraction of up to two digits; otherwise the text is
             // reset to "0.00".
-            Regex regex1 = new Regex("^[0-9]+(.[0-9]{0,2})?$");
+            Regex regex1 = new Regex("^[0-9]+(\\.[0-9]{0,2})?$");
             if (text != null && !string.IsNullOrWhiteSpace(text.Text))
             {
                 if (!regex1.IsMatch(text.Text))
@@ -190,7 +200,7 @@ namespace StrandTest
         {
             TextBox text = sender as TextBox;
             // Same as above with at most one fractional digit, resetting to "0.0".
-            Regex regex1 = new Regex("^[0-9]+(.[0-9]{0,1})?$");
+            Regex regex1 = new Regex("^[0-9]+(\\.[0-9]{0,1})?$");
             if (text != null && !string.IsNullOrWhiteSpace(text.Text))
             {
                 if (!regex1.IsMatch(text.Text))
@@ -261,7 +271,7 @@ namespace StrandTest
             }
             else if (MainWindow.currentDeviceType == 20)
             {
-                var result = App.iniHelper.ReadValue(generalSec, "Fac4T020", "1,0102024001,20240705,30,0,0");
+                var result = App.iniHelper.ReadValue(generalSec, "Fac4T020", "1,0202024001,20240705,30,0,0");
                 factoryDatas = result.Split(',');
                 tb1.Text = factoryDatas[0];
                 tb2.Text = factoryDatas[1];

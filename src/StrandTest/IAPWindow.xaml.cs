@@ -30,8 +30,8 @@ namespace StrandTest
         }
 
         /// <summary>
-        /// Closing is refused while an upgrade is running. Otherwise any bootloader session is
-        /// cancelled.
+        /// Closing is refused while an upgrade is running. Otherwise the progress timer stops and
+        /// any bootloader session is cancelled.
         /// </summary>
         private void IAPWindow_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -41,6 +41,7 @@ namespace StrandTest
             }
             else
             {
+                timer.Stop();
                 bootLoader.CancleIAP();
             }
         }
@@ -89,8 +90,9 @@ namespace StrandTest
                             Proctrol.BootLoader.iapStartFlg = true;
                             // 1,000,000 ticks equals 100 ms, the progress refresh rate.
                             timer.Interval = new TimeSpan(1000000);
-                            // The handler is added on every start, so repeated upgrades in one
-                            // window stack handlers.
+                            // The handler is taken off before it is added, so repeated upgrades
+                            // in one window keep a single handler.
+                            timer.Tick -= Timer_Tick;
                             timer.Tick += new EventHandler(Timer_Tick);
                             // Order matters. The device is rebooted through the main link, that
                             // link is closed, and after a short pause the bootloader port is
@@ -126,6 +128,7 @@ namespace StrandTest
                 Proctrol.BootLoader.iapEnableFlg = false;
                 Proctrol.BootLoader.iapComplted = false;
                 button_StartCancle.Content = "固件升级";
+                timer.Stop();
                 bootLoader.CancleIAP();
             }
         }
@@ -154,6 +157,8 @@ namespace StrandTest
             {
                 Proctrol.BootLoader.devIapComplted = false;
                 label_Message.Content = "编程完成";
+                this.timer.Stop();
+                updateFlag = false;
                 bootLoader.CancleIAP();
                 this.Topmost = false;
                 this.Visibility = Visibility.Hidden;
@@ -168,6 +173,7 @@ namespace StrandTest
                 Proctrol.BootLoader.iapErrflg = false;
                 label_Message.Content = "编程出错，升级取消";
                 this.timer.Stop();
+                updateFlag = false;
                 button_StartCancle.Content = "开始升级";
                 bootLoader.CancleIAP();
             }

@@ -39,12 +39,12 @@ namespace StrandTest
         public string Format { get; set; }
 
         /// <summary>
-        /// Not stored. Only SType is persisted, and it holds the short type name.
+        /// Not stored. Only SType is persisted, and it holds the short name of a System type.
         /// </summary>
         [SugarColumn(IsIgnore = true)]
         public Type Type
         {
-            get { return Type.GetType(SType??""); }
+            get { return Type.GetType("System." + SType); }
             set
             {
                 // Keeps only the short name, such as "Single", so SType matches the switch labels

@@ -67,5 +67,21 @@ namespace YmodemUpdate
             byte[] modbusCRC = ToModbus(byteData);
             return new byte[] { modbusCRC[1], modbusCRC[0] };
         }
+        /// <summary>
+        /// CRC16校验，YMODEM 用的 CRC-16/XMODEM：多项式 0x1021，起始值 0，高字节在前
+        /// </summary>
+        public static byte[] ToXmodem(byte[] byteData, int offset, int byteLength)
+        {
+            ushort crc = 0;
+            for (int i = offset; i < offset + byteLength; i++)
+            {
+                crc ^= (ushort)(byteData[i] << 8);
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 0x8000) != 0 ? (ushort)((crc << 1) ^ 0x1021) : (ushort)(crc << 1);
+                }
+            }
+            return new byte[] { (byte)(crc >> 8), (byte)crc };
+        }
     }
 }

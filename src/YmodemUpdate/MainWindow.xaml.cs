@@ -22,6 +22,10 @@ namespace YmodemUpdate
         /// end-frame ACK, 6 done.
         /// </summary>
         int step = 0;
+        /// <summary>
+        /// The update's receive handler on the serial link, taken off before the next one is added.
+        /// </summary>
+        EventHandler<ReceivedDataArgs>? receiveHandler;
         public MainWindow(SerialCommon serial)
         {
             InitializeComponent();
@@ -58,8 +62,8 @@ namespace YmodemUpdate
             {
                 button.IsEnabled = false;
             }
-            // Each click adds another handler to SerialDataReceived without removing the earlier
-            // ones, so a second click leaves both listening.
+            // Each click replaces the earlier click's handler on SerialDataReceived, so only one
+            // listens.
             step = 0;
             int packIndex = 0;
             progressBar.Value = 0;
@@ -67,7 +71,8 @@ namespace YmodemUpdate
             // Bytes arrive split across events; they collect here until a state has enough to
             // decide.
             byte[] buffer = new byte[]{ };
-            serial.SerialDataReceived += (object d, ReceivedDataArgs args) =>
+            serial.SerialDataReceived -= receiveHandler;
+            receiveHandler = (object d, ReceivedDataArgs args) =>
             {
                 if (updateProtocol == null)
                     return;
@@ -79,8 +84,10 @@ namespace YmodemUpdate
                 {
                     case 0: //开始
                         // The receiver sends 'C' to ask for CRC mode; the header frame goes out
-                        // only after it.
-                        if (buffer[0] == (byte)'C')
+                        // only after it. Bytes before it, such as a reply to the restart
+                        // command, are dropped.
+                        buffer = buffer.SkipWhile(b => b != (byte)'C').ToArray();
+                        if (buffer.Length > 0 && buffer[0] == (byte)'C')
                         {
                             Dispatcher.Invoke(() =>
                             {
@@ -114,8 +121,8 @@ namespace YmodemUpdate
                     case 2:
                         // Reached after the ACK for the previous block, so the final block is
                         // written once at index Count - 1 and the EOT goes out when its ACK
-                        // arrives.
-                        if (packIndex == updateProtocol.YmodemData.Count - 1)
+                        // arrives; a NAK for it resends it below.
+                        if (packIndex == updateProtocol.YmodemData.Count - 1 && buffer[0] == 0x06)
                         {
                             step = 3;
                             Dispatcher.Invoke(() =>
@@ -185,13 +192,14 @@ namespace YmodemUpdate
                     case 5:
                         if (buffer[0] == 0x06)
                         {
+                            serial.SerialDataReceived -= receiveHandler;
                             Dispatcher.Invoke(() =>
                             {
                                 textBoxLog.Text = "receive ACK, update success.";
                                 progressBar.Value = 100;
                                 tb_update.IsEnabled = true;
                                 MessageBox.Show("Update completed successfully.", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
-                                // Step 6 has no case, so later bytes only pile up in buffer.
+                                // Step 6 has no case; the handler is already off the link.
                                 step = 6;
                             });
                         }
@@ -199,10 +207,12 @@ namespace YmodemUpdate
                 }
 
             };
+            serial.SerialDataReceived += receiveHandler;
 
             if (updateProtocol == null)
             {
                 MessageBox.Show("Please select a binary file first.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                tb_update.IsEnabled = true;
                 return;
             }
             if (serial == null)
@@ -238,23 +248,22 @@ namespace YmodemUpdate
         {
             //读取文件名，文件大小，计算CRC
             //设置起始帧
-            this.fileName = fileName;
+            this.fileName = Path.GetFileName(fileName);
             YmodemStart[0] = SOH; YmodemStart[1] = 0x00; YmodemStart[2] = (byte)~YmodemStart[1];
-            // Header holds the name, a NUL and the decimal size. The whole path is written, so a
-            // path longer than about 120 characters overflows the 128-byte field and throws.
-            Encoding.ASCII.GetBytes(fileName, 0, fileName.Length, YmodemStart, 3);
+            // Header holds the file's name without its folder, a NUL and the decimal size.
+            Encoding.ASCII.GetBytes(this.fileName, 0, this.fileName.Length, YmodemStart, 3);
             //读取二进制文件
             data = File.ReadAllBytes(fileName);
             long len = data.Length;
             // Size starts one byte after the name, so the byte between them stays 0 as the
             // separator.
-            Encoding.ASCII.GetBytes(len.ToString(), 0, len.ToString().Length, YmodemStart, 4 + fileName.Length);
+            Encoding.ASCII.GetBytes(len.ToString(), 0, len.ToString().Length, YmodemStart, 4 + this.fileName.Length);
             // CRC covers only the 128 data bytes, not the three leading bytes.
-            var crc = CRC16.ToModbus(YmodemStart, 3, 128);
+            var crc = CRC16.ToXmodem(YmodemStart, 3, 128);
             YmodemStart[^2] = crc[0];
             YmodemStart[^1] = crc[1];
-            // End frame is block 0 with all-zero data, so its CRC stays as allocated; the receiver
-            // sees an empty name, which ends the session.
+            // End frame is block 0 with all-zero data, whose CRC is 0, so it stays as allocated;
+            // the receiver sees an empty name, which ends the session.
             YmodemEnd[0] = SOH; YmodemEnd[1] = 0x00; YmodemEnd[2] = (byte)~YmodemEnd[1];
             // 1024-byte blocks; 2500 bytes gives ceiling(2.44) = 3 blocks.
             int blockCount = (int)Math.Ceiling(data.Length / (double)0x400);
@@ -271,7 +280,7 @@ namespace YmodemUpdate
                 buffer[1] = (byte)i;
                 buffer[2] = (byte)~buffer[1];
                 Array.Copy(data, (i - 1) * 1024, buffer, 3, Math.Min(1024, data.Length - (i - 1) * 1024));
-                var crc1 = CRC16.ToModbus(buffer, 3, buffer.Length - 5);
+                var crc1 = CRC16.ToXmodem(buffer, 3, buffer.Length - 5);
                 buffer[buffer.Length - 2] = crc1[0];
                 buffer[buffer.Length - 1] = crc1[1];
                 YmodemData.Add(buffer);

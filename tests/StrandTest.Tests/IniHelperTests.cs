@@ -12,10 +12,12 @@ namespace StrandTest.Tests
             ini.WriteValue("General", "CurrentLanguage", "en-US");
             ini.WriteValue("General", "DeviceType", 50);
             ini.WriteValue("General", "AutoOpen", "1");
+            ini.WriteValue("General", "AutoClose", "0");
 
             Assert.Equal("en-US", ini.ReadValue("General", "CurrentLanguage", "zh-CN"));
             Assert.Equal(50, ini.ReadValue("General", "DeviceType", 600));
             Assert.True(ini.ReadValue("General", "AutoOpen", false));
+            Assert.False(ini.ReadValue("General", "AutoClose", true));
         }
 
         [Fact]
@@ -36,6 +38,16 @@ namespace StrandTest.Tests
 
             Assert.Equal(new Dictionary<string, string> { ["DeviceType"] = "50", ["Fac4T050"] = "1,0502024001,20240705,10,0,0" }, ini.ReadSection("General"));
             Assert.Equal(new[] { "General", "Port" }, ini.ReadSectionNames());
+        }
+
+        [Fact]
+        public void SectionValueKeepsEqualsSignsAndLineWithoutOneIsSkipped()
+        {
+            string name = "Test" + Guid.NewGuid().ToString("N");
+            var raw = new IniHelper(name);
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Config", name + ".ini"), "[General]\nNote\nKey=YWJj==\nDeviceType=50\n");
+
+            Assert.Equal(new Dictionary<string, string> { ["Key"] = "YWJj==", ["DeviceType"] = "50" }, raw.ReadSection("General"));
         }
 
         [Fact]

@@ -72,24 +72,29 @@ namespace Eldedex.SerialCommon
         /// <param name="parity"></param>
         /// <param name="dataBits"></param>
         /// <param name="stopBits"></param>
-        public SerialCommon(string portName, int baudRate = 9600, Parity parity = Parity.None, int dataBits = 8, StopBits stopBits = StopBits.One)
+        public SerialCommon(string portName, int baudRate = 115200, Parity parity = Parity.None, int dataBits = 8, StopBits stopBits = StopBits.One)
         {
             // The portName text may carry settings as "COM4,115200,None,8,One". Any that are
-            // missing keep the field values (default 115200), not the constructor arguments.
+            // missing keep the constructor arguments (default 115200).
+            this.baudRate = baudRate;
+            this.parity = parity;
+            this.dataBits = dataBits;
+            this.stopBits = stopBits;
             var cs = portName.ToUpper().Split(',', StringSplitOptions.RemoveEmptyEntries);
-            string port = cs[0];
+            string port = cs.Length > 0 ? cs[0] : "";
             if (cs.Length > 1)
                 this.baudRate = int.Parse(cs[1]);
             if (cs.Length > 2)
-                this.parity = (Parity)Enum.Parse(typeof(Parity), cs[2]);
+                this.parity = (Parity)Enum.Parse(typeof(Parity), cs[2], true);
             if (cs.Length > 3)
                 this.dataBits = int.Parse(cs[3]);
             if (cs.Length > 4)
-                this.stopBits = (StopBits)Enum.Parse(typeof(StopBits), cs[4]);
+                this.stopBits = (StopBits)Enum.Parse(typeof(StopBits), cs[4], true);
             portNames = GetPortDeviceName().ToArray();
-            // An unknown or empty port still builds an unnamed SerialPort, so Open can fail later.
+            // An unknown or empty port builds an unnamed SerialPort that Open refuses.
             if (string.IsNullOrEmpty(port) || Array.IndexOf(portNames, port) < 0)
             {
+                CanOpen = false;
                 serialPort = new SerialPort();
                 serialPort.BaudRate = this.baudRate;
                 serialPort.Parity = this.parity;
@@ -118,7 +123,7 @@ namespace Eldedex.SerialCommon
             List<string> list = new List<string>();
             // Each registry value is a COM name such as COM3; this is what the port name is
             // checked against.
-            Microsoft.Win32.RegistryKey? rsg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
+            using Microsoft.Win32.RegistryKey? rsg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
             if (rsg != null)
             {
                 string[] list2 = rsg.GetValueNames();//获取本机的串口名
@@ -239,8 +244,7 @@ namespace Eldedex.SerialCommon
                     {
                         Thread.Sleep(10);
                         PortClosing = false;
-                        // Open adds the handlers again on every call, and Close removes only
-                        // DataReceived.
+                        // Open adds the handlers on every call, and Close removes them again.
                         serialPort.Open();
                         while (serialPort.BytesToRead > 0)
                             serialPort.DiscardInBuffer();
@@ -255,7 +259,7 @@ namespace Eldedex.SerialCommon
                 Console.WriteLine("open port error: " + ex.Message);
                 return false;
             }
-            return true;
+            return CanOpen;
         }
         /// <summary>
         /// 丢弃来自串行驱动程序的接收和发送缓冲区的数据。
@@ -314,6 +318,7 @@ namespace Eldedex.SerialCommon
                 catch (Exception ex)
                 {
                     Console.WriteLine("write com error:" + ex.Message);
+                    isWrite = false;
                 }
             }
         }
@@ -333,6 +338,7 @@ namespace Eldedex.SerialCommon
                 if (serialPort != null && serialPort.IsOpen)
                 {
                     serialPort.DataReceived -= SerialPort_DataReceived;
+                    serialPort.ErrorReceived -= SerialPort_ErrorReceived;
                     serialPort.DiscardOutBuffer();
                     serialPort.DiscardInBuffer();
                     serialPort.Close();

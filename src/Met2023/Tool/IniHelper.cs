@@ -40,6 +40,10 @@ namespace Met2023.Tool
         /// Replaced in every constructor path; this value is never used.
         /// </summary>
         private string? iniFilePath = AppDomain.CurrentDomain.BaseDirectory + "DriverTest.ini";
+        /// <summary>
+        /// 系统 ANSI 代码页，与 ANSI 版 API 读写的字节一致；没有时(非 Windows)为 UTF-8
+        /// </summary>
+        private static readonly Encoding AnsiEncoding = CodePagesEncodingProvider.Instance.GetEncoding(0) ?? Encoding.UTF8;
 			                
         public IniHelper(string fileName, string UrlPath = "")
         {
@@ -78,14 +82,15 @@ namespace Met2023.Tool
                 // Returns entries separated by NUL characters; data beyond the 32 KB buffer is cut
                 // off.
                 int sectionLen = GetPrivateProfileSection(section, buf, buf.GetUpperBound(0), iniFilePath!);
-                // Text is decoded as UTF-8, while the ANSI API writes the system code page, so
-                // characters outside ASCII may read back differently.
-                string[] tmp = Encoding.GetEncoding("utf-8").GetString(buf, 0, sectionLen).Trim('\0').Split('\0');
+                // Text is decoded in the system ANSI code page that the ANSI API writes (UTF-8
+                // where there is none).
+                string[] tmp = AnsiEncoding.GetString(buf, 0, sectionLen).Trim('\0').Split('\0');
                 foreach (string kvp in tmp)
                 {
-                    // A line without '=' raises an exception in k[1]; the empty catch then returns
-                    // only the pairs read so far.
-                    string[]? k = kvp.Split('=');
+                    // Only the first '=' splits key from value; a line without '=' is skipped.
+                    string[]? k = kvp.Split('=', 2);
+                    if (k.Length < 2)
+                        continue;
                     keyValuePairs[k[0]] = k[1];
 
                 }
@@ -105,7 +110,7 @@ namespace Met2023.Tool
             // Section names beyond 1024 bytes are lost. A missing file gives a single empty string
             // in the array.
             int maxSize = GetPrivateProfileSectionNames(buf, buf.Length, iniFilePath!);
-            return Encoding.GetEncoding("utf-8").GetString(buf, 0, maxSize).Trim('\0').Split('\0');
+            return AnsiEncoding.GetString(buf, 0, maxSize).Trim('\0').Split('\0');
         }
 
         public int ReadValue(string section, string key, int defaultValue)
@@ -142,11 +147,15 @@ namespace Met2023.Tool
             int nreturn = GetPrivateProfileString(section, key, defaultValue, strBuilder, 255, iniFilePath!);
             try
             {
-                // Only the text "1" counts as true. Any other value, including "0", returns the
+                // The text "1" counts as true and "0" as false. Any other value returns the
                 // caller's default.
                 if (strBuilder.ToString() == "1")
                 {
                     return true;
+                }
+                else if (strBuilder.ToString() == "0")
+                {
+                    return false;
                 }
                 else
                 {
