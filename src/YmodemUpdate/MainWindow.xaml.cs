@@ -87,7 +87,7 @@ namespace YmodemUpdate
                         // only after it. Bytes before it, such as a reply to the restart
                         // command, are dropped.
                         buffer = buffer.SkipWhile(b => b != (byte)'C').ToArray();
-                        if (buffer.Length > 0 && buffer[0] == (byte)'C')
+                        if (buffer.Length > 0)
                         {
                             Dispatcher.Invoke(() =>
                             {
