@@ -86,7 +86,7 @@ namespace YmodemUpdate
                         // The receiver sends 'C' to ask for CRC mode; the header frame goes out
                         // only after it. Bytes before it, such as a reply to the restart
                         // command, are dropped.
-                        buffer = buffer.SkipWhile(b => b != (byte)'C').ToArray();
+                        buffer = buffer.SkipWhile(b => b != UpdatePropotol.CRC).ToArray();
                         if (buffer.Length > 0)
                         {
                             Dispatcher.Invoke(() =>
@@ -106,7 +106,7 @@ namespace YmodemUpdate
                             return;
                         // ACK followed by 'C' means the header was accepted and the receiver wants
                         // data.
-                        if (buffer.Length > 1 && buffer[0] == 0x06 && buffer[1] == 0x43)
+                        if (buffer.Length > 1 && buffer[0] == UpdatePropotol.ACK && buffer[1] == UpdatePropotol.CRC)
                         {
                             Dispatcher.Invoke(() =>
                             {
@@ -122,7 +122,7 @@ namespace YmodemUpdate
                         // Reached after the ACK for the previous block, so the final block is
                         // written once at index Count - 1 and the EOT goes out when its ACK
                         // arrives; a NAK for it resends it below.
-                        if (packIndex == updateProtocol.YmodemData.Count - 1 && buffer[0] == 0x06)
+                        if (packIndex == updateProtocol.YmodemData.Count - 1 && buffer[0] == UpdatePropotol.ACK)
                         {
                             step = 3;
                             Dispatcher.Invoke(() =>
@@ -133,10 +133,10 @@ namespace YmodemUpdate
                             });
                             //结束
                             buffer = buffer.AsSpan(1).ToArray();
-                            serial.Write(new byte[] { 0x04 });
+                            serial.Write(new byte[] { UpdatePropotol.EOT });
                             break;
                         }
-                        if (buffer[0] == 0x06)
+                        if (buffer[0] == UpdatePropotol.ACK)
                         {
                             packIndex++;
                             Dispatcher.Invoke(() =>
@@ -149,7 +149,7 @@ namespace YmodemUpdate
                             buffer = buffer.AsSpan(1).ToArray();
                             serial.Write(updateProtocol.YmodemData[packIndex]);
                         }
-                        else if (buffer[0] == 0x15)
+                        else if (buffer[0] == UpdatePropotol.NAK)
                         {
                             Dispatcher.Invoke(() =>
                             {
@@ -161,7 +161,7 @@ namespace YmodemUpdate
                         break; 
                     case 3:
                         // The receiver NAKs the first EOT; the second EOT follows.
-                        if (buffer[0] == 0x15)
+                        if (buffer[0] == UpdatePropotol.NAK)
                         {
                             Dispatcher.Invoke(() =>
                             {
@@ -169,7 +169,7 @@ namespace YmodemUpdate
                                 progressBar.Value = 95; 
                             });
                             step = 4; buffer = buffer.AsSpan(1).ToArray();
-                            serial.Write(new byte[] { 0x04 });
+                            serial.Write(new byte[] { UpdatePropotol.EOT });
                         }
                         break;
                     case 4:
@@ -177,7 +177,7 @@ namespace YmodemUpdate
                             return;
                         // ACK and 'C' after the second EOT ask for the final header with an empty
                         // name.
-                        if (buffer[0] == 0x06 && buffer[1] == 'C')
+                        if (buffer[0] == UpdatePropotol.ACK && buffer[1] == UpdatePropotol.CRC)
                         {
                             Dispatcher.Invoke(() =>
                             {
@@ -190,7 +190,7 @@ namespace YmodemUpdate
                         }
                         break;
                     case 5:
-                        if (buffer[0] == 0x06)
+                        if (buffer[0] == UpdatePropotol.ACK)
                         {
                             serial.SerialDataReceived -= receiveHandler;
                             Dispatcher.Invoke(() =>
@@ -231,11 +231,11 @@ namespace YmodemUpdate
         // 定义Ymodem协议的起始帧和结束帧
         const byte SOH = 0x01; // Start of header
         const byte STX = 0x02; // Start of text
-        const byte EOT = 0x04; // End of transmission
-        const byte ACK = 0x06; // Acknowledge
-        const byte NAK = 0x15; // Negative acknowledge
+        public const byte EOT = 0x04; // End of transmission
+        public const byte ACK = 0x06; // Acknowledge
+        public const byte NAK = 0x15; // Negative acknowledge
         const byte CAN = 0x18; // Cancel
-        const byte CRC = 0x43; // CRC mode
+        public const byte CRC = 0x43; // CRC mode
         string fileName;
         byte[] data;
         /// <summary>
