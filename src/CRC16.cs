@@ -107,8 +107,7 @@ public class CRC16
     public static byte[] ToMsbLsb(byte[] byteData)
     {
         byte[] byteCRC = new byte[2];
-        byte[] byteCRCTemp = new byte[2];
-        byteCRCTemp = ToModbus(byteData);
+        byte[] byteCRCTemp = ToModbus(byteData);
         byteCRC[0] = byteCRCTemp[1];
         byteCRC[1] = byteCRCTemp[0];
         return byteCRC;

@@ -113,7 +113,7 @@ namespace StrandTest
             set
             {
                 measureVal = value;
-                var vv = Value;
+                _ = Value;
             }
         }
         private double measureVal = 0;

@@ -115,7 +115,6 @@ namespace Met2023.Tool
 
         public int ReadValue(string section, string key, int defaultValue)
         {
-            StringBuilder strBuilder = new StringBuilder(255);
             // A value that is not a number still reads without error; the API returns its own
             // result and the try block never catches anything.
             int nreturn = GetPrivateProfileInt(section, key, defaultValue, iniFilePath!);
@@ -132,7 +131,7 @@ namespace Met2023.Tool
         public string ReadValue(string section, string key, string defaultValue)
         {
             StringBuilder strBuilder = new StringBuilder(65535);
-            int nreturn = GetPrivateProfileString(section, key, defaultValue, strBuilder, 65535, iniFilePath!);
+            GetPrivateProfileString(section, key, defaultValue, strBuilder, 65535, iniFilePath!);
             return strBuilder.ToString();
         }
 
@@ -144,7 +143,7 @@ namespace Met2023.Tool
             {
                 defaultValue = "1";
             }
-            int nreturn = GetPrivateProfileString(section, key, defaultValue, strBuilder, 255, iniFilePath!);
+            GetPrivateProfileString(section, key, defaultValue, strBuilder, 255, iniFilePath!);
             try
             {
                 // The text "1" counts as true and "0" as false. Any other value returns the
